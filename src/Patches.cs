@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using FishNet;
 using HarmonyLib;
+using TMPro;
 using UnityEngine;
 
 namespace BetterSkinRolls {
@@ -191,6 +192,29 @@ namespace BetterSkinRolls {
                 Patches.RefreshPrizes();
             } catch (Exception e) {
                 Plugin.Log.LogWarning($"Could not update after the roll: {e.Message}");
+            }
+        }
+    }
+
+    /// <summary>Strikes the local player's completed weapons through in the slot machine's prize list.</summary>
+    [HarmonyPatch(typeof(SlotMachine), "UpdatePrizesText")]
+    internal static class UpdatePrizesTextPatch {
+        private static void Postfix(SlotMachine __instance) {
+            try {
+                if (!Plugin.StrikeCompletedPrizes.Value) return;
+                HashSet<byte> completed = SkinProgress.LocalCompleted();
+                TextMeshProUGUI text = __instance.GetComponentInChildren<TextMeshProUGUI>(true);
+                if (completed == null || completed.Count == 0 || !text) return;
+
+                var names = new HashSet<string>();
+                foreach (byte id in completed) names.Add(WheelLog.Name(id));
+                string[] lines = text.text.Split('\n');
+                for (int i = 0; i < lines.Length; i++) {
+                    if (names.Contains(lines[i].Trim())) lines[i] = "<s>" + lines[i] + "</s>";
+                }
+                text.text = string.Join("\n", lines);
+            } catch (Exception e) {
+                Plugin.Log.LogWarning($"Could not strike the completed prizes: {e.Message}");
             }
         }
     }
