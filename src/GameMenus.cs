@@ -232,8 +232,11 @@ namespace BetterSkinRolls {
             // the label's left edge and the toggle's right edge, in the row's own units
             float left = EdgeX((RectTransform)text.transform, false);
             float right = EdgeX((RectTransform)toggle.transform, true);
-            foreach (Transform child in hint.transform)
+            // Walks backwards, as for the panel's rows, so no child is skipped.
+            for (int i = hint.transform.childCount - 1; i >= 0; i--) {
+                Transform child = hint.transform.GetChild(i);
                 if (child != text.transform) UnityEngine.Object.DestroyImmediate(child.gameObject);
+            }
 
             RectTransform trt = text.rectTransform;
             trt.anchorMin = new Vector2(0f, 0f);

@@ -37,6 +37,8 @@ namespace BetterSkinRolls.Tests {
         [Fact]
         public void PausingAddsTheSkinRollsTabWithItsToggles() {
             Game.Start();
+            // a toggle row with more parts than its label and toggle; the hints keep only the label
+            new GameObject("Background").transform.SetParent(Options.Find("GameplayDisplay").Find("Layout").Find("Nametags"), false);
             Game.Pause.OnPause();
             Transform tabs = Options.Find("UpperButtonHolder");
             Assert.Equal(new[] { "GameplayButton", "AudioButton", "BetterSkinRollsButton" }, Names(tabs));
@@ -45,6 +47,7 @@ namespace BetterSkinRolls.Tests {
 
             Assert.False(Panel.gameObject.activeSelf);
             Assert.Equal(new[] { "Text", "BetterSkinRolls_Skipcompletedweapons", "BetterSkinRolls_Hint", "BetterSkinRolls_Strikecompletedprizes", "BetterSkinRolls_Hint" }, Names(Panel.Find("Layout")));
+            Assert.Equal(new[] { "Text" }, Names(Panel.Find("Layout").GetChild(2)));
             Assert.Equal(new[] { "Better Skin Rolls", "Skip completed weapons", Strings.Get("SelfHint"), "Strike completed prizes", Strings.Get("StrikeHint") }, Texts(Panel));
             Assert.Equal(new[] { "Text", "CameraShake", "Nametags" }, Names(Options.Find("GameplayDisplay").Find("Layout")));
 
