@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BepInEx.Bootstrap;
 using FishNet;
-using HarmonyLib;
 using Steamworks;
 
 namespace BetterSkinRolls {

@@ -4,7 +4,6 @@ using System.Reflection;
 using FishNet;
 using HarmonyLib;
 using TMPro;
-using UnityEngine;
 
 namespace BetterSkinRolls {
     internal static class Patches {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine;
 
 namespace BetterSkinRolls {
     /// <summary>The local player's skin collections, and the text form of a set of weapon IDs.</summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace BetterSkinRolls {
     /// <summary>Readable names of weapons and wheel slots, for the log.</summary>

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using BepInEx.Bootstrap;
-using BetterSkinRolls;
 using FishNet;
 using FishNet.Connection;
 using HarmonyLib;
