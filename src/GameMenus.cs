@@ -11,7 +11,7 @@ namespace BetterSkinRolls {
     /// Puts the mod's options in a tab of the pause menu's Options panel. The tab, the panel and the toggle
     /// rows are cloned from the game's own Gameplay tab and panel, so they look like the game's.
     /// </summary>
-    [HarmonyLib.HarmonyPatch(typeof(PauseManager), "OnPause")]
+    [HarmonyPatch(typeof(PauseManager), "OnPause")]
     internal static class GameMenus {
         /// <summary>
         /// The tab label and panel title are set as fixed text; the localisation components are
