@@ -186,8 +186,8 @@ namespace BetterSkinRolls {
 
         /// <summary>Adds a toggle row, the game's own one, to a panel's layout, under the rows already there.</summary>
         private static Toggle AddRow(Transform layout, Transform template, ConfigEntry<bool> entry, out TextMeshProUGUI title) {
-            // Cloned from the template left in the layout; row 88 and row 90 then move each hint
-            // to the end, after its row.
+            // Cloned from the template left in the layout; BuildOptionsTab's AddHint calls then
+            // put each hint at the end, after its row.
             GameObject row = UnityEngine.Object.Instantiate(template.gameObject, layout, false);
             // Spaces are removed from the setting's key to build the object name.
             row.name = "BetterSkinRolls_" + entry.Definition.Key.Replace(" ", "");
